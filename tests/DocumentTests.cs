@@ -16,6 +16,7 @@ public class DocumentTests : StandIn
     {
         PDF2Image.UnInitialize();
         AssertError(ErrorCode.NotInitialized, () => new PDF2Image.Document(Pages));
+        AssertError(ErrorCode.NotInitialized, () => PDF2Image.Convert(Pages, outDir, "page", PDF2Image.Format.PNG));
 
         TestInitialize();
         new PDF2Image.Document(Pages).Close();
