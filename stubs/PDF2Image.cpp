@@ -175,6 +175,19 @@ namespace
         return 0;
     }
 
+    /// Runs a call on a PDF loaded as PDF2ImageOpen loads it.
+    template <typename Call>
+    uint32_t WithLoaded(const char16_t *inFilePath, const char16_t *templateFilePath, const char *password, Call call)
+    {
+        std::lock_guard<std::mutex> lock(guard);
+        if (!initialized)
+            return NotInitialized;
+        Document document;
+        if (uint32_t error = Load(inFilePath, templateFilePath, password, document))
+            return error;
+        return call(document);
+    }
+
     /// Runs a per-document call on an open handle.
     template <typename Call>
     uint32_t WithDocument(uint32_t docID, Call call)
@@ -213,29 +226,20 @@ extern "C"
 
     uint32_t PDF2ImageOpen(const char16_t *inFilePath, uint32_t *docID, const char16_t *templateFilePath, const char *password)
     {
-        std::lock_guard<std::mutex> lock(guard);
-        if (!initialized)
-            return NotInitialized;
-        Document document;
-        if (uint32_t error = Load(inFilePath, templateFilePath, password, document))
-            return error;
-        do
-            lastDocID++;
-        while (lastDocID == 0 || documents.count(lastDocID));
-        documents[lastDocID] = std::move(document);
-        *docID = lastDocID;
-        return 0;
+        return WithLoaded(inFilePath, templateFilePath, password, [&](Document &document)
+        {
+            do
+                lastDocID++;
+            while (lastDocID == 0 || documents.count(lastDocID));
+            documents[lastDocID] = std::move(document);
+            *docID = lastDocID;
+            return 0u;
+        });
     }
 
     uint32_t PDF2Image(const char16_t *inFilePath, const char16_t *outDirPath, const char16_t *baseFileName, uint8_t format, const char16_t *templateFilePath, const char *password)
     {
-        std::lock_guard<std::mutex> lock(guard);
-        if (!initialized)
-            return NotInitialized;
-        Document document;
-        if (uint32_t error = Load(inFilePath, templateFilePath, password, document))
-            return error;
-        return Write(document, outDirPath, baseFileName, format, nullptr);
+        return WithLoaded(inFilePath, templateFilePath, password, [&](Document &document) { return Write(document, outDirPath, baseFileName, format, nullptr); });
     }
 
     uint32_t PDF2ImageGetPagesNum(uint32_t docID, uint32_t *pagesNum)
