@@ -104,7 +104,7 @@ public class ConvertTests : StandIn
 
         document.RemoveSelection();
         document.Convert(outDir, "all", Format.PNG);
-        Assert.Equal(9 - 3, Written().Length);
+        Assert.Equal(1 + 2 + 3, Written().Length);
         Assert.Equal(Widths, new[] { "all_1.png", "all_2.png", "all_3.png" }.Select(PngWidth));
 
         document.Close();
