@@ -63,11 +63,18 @@ public abstract class PDF2Image
         
         /// <summary>
         /// This releases the native document if the caller never called Close. It goes through the
-        /// same zero check, so an explicit Close followed by finalization closes only once.
+        /// same zero check, so an explicit Close followed by finalization closes only once. A failed
+        /// native close is dropped here, as an exception on the finalizer thread ends the process.
         /// </summary>
         ~Document()
         {
-            Close();
+            try
+            {
+                Close();
+            }
+            catch (IXRORIO.Exception)
+            {
+            }
         }
         
         public void SelectPage(uint pageNo)

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 using ErrorCode = IXRORIO.Exception.ErrorCode;
@@ -64,5 +65,11 @@ public class DocumentTests : StandIn
         document.Close();
         document.Close();
         AssertError(ErrorCode.ItemtNotFound, () => document.GetPagesNum());
+
+        // An unclosed Document whose native close fails is finalized without ending the process.
+        ((Action)(() => new PDF2Image.Document(Pages)))();
+        PDF2Image.UnInitialize();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
     }
 }
